@@ -10,7 +10,7 @@ namespace EstateCardImport
 	/// <summary>
 	/// Форма для ввода соответствия кодов счетов видам имущества и признаку ценности, обязательных для прочих основных средств
 	/// </summary>
-	public class CodeSelectorForm : System.Windows.Forms.Form
+	public class CodeSelectorForm : System.Windows.Forms.Form, ITypeSelector
 	{
 		public ImportOptions Options
 		{
@@ -46,6 +46,23 @@ namespace EstateCardImport
 		public CodeSelectorForm ()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Показывает заголовки групп отчета и возвращает выбранные соответствия или null при отмене
+		/// </summary>
+		public Dictionary<string, CodeInfo> GetCodeInfo(IEnumerable<string> codes, ImportOptions options)
+		{
+			Options = options;
+			Result = new Dictionary<string, CodeInfo>();
+			foreach (string code in codes)
+			{
+				DataRow row = codesDS.Codes.NewRow();
+				row["Code"] = Importer.GetObjectCode(code);
+				row["Name"] = Importer.GetObjectDescription(code);
+				codesDS.Codes.Rows.Add(row);
+			}
+			return ShowDialog() == DialogResult.OK ? Result : null;
 		}
 
         /// <summary>
@@ -191,6 +208,23 @@ namespace EstateCardImport
 			}
 		}
 
+		private void dgvCodes_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
+		{
+			ComboBox comboBox = e.Control as ComboBox;
+			if (comboBox != null)
+			{
+				comboBox.SelectionChangeCommitted -= comboBox_SelectionChangeCommitted;
+				comboBox.SelectionChangeCommitted += comboBox_SelectionChangeCommitted;
+			}
+		}
+
+		private void comboBox_SelectionChangeCommitted(object sender, System.EventArgs e)
+		{
+			// Ячейка со списком под Mono не переводит выбранное название в значение ValueMember,
+			// поэтому значение переносится из списка напрямую
+			dgvCodes.CurrentCell.Value = ((ComboBox)sender).SelectedValue;
+		}
+
 		private void btnClearOnDate_Click(object sender, System.EventArgs e)
 		{
 			if (dtpOnDate.Format != DateTimePickerFormat.Custom)
@@ -305,6 +339,7 @@ namespace EstateCardImport
             this.dgvCodes.Size = new System.Drawing.Size(719, 289);
             this.dgvCodes.TabIndex = 3;
             this.dgvCodes.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvCodes_CellValueChanged);
+            this.dgvCodes.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgvCodes_EditingControlShowing);
             // 
             // DoLoad
             // 

@@ -4,6 +4,8 @@ namespace EstateCardImport {
         Purchase = 1,
         Leave = 2,
         ChangeCost = 4,
+        AcceptEnter = 8,
+        ReceiveCards = 16,
     }
 
     /// <summary>

@@ -386,9 +386,9 @@ namespace EstateCardImport
                 switch (_importCardType)
                 {
                     case ImportCardType.Leave:
-						// The move type is used only for Leave imports. NoMoving gives an empty
+						// The move type is used only for Leave imports. None gives an empty
 						// string, and any other value gives its numeric code.
-						info.Move = curType.Value.MoveType == MoveType.NoMoving ? "" : ((int)curType.Value.MoveType).ToString();
+						info.Move = curType.Value.MoveType == MoveType.None ? "" : ((int)curType.Value.MoveType).ToString();
                         break;
                 }
             }
