@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -205,7 +206,7 @@ namespace EstateCardImport
         /// Works like GetID but keeps a separate counter per type for the cost-on-date rows, so
         /// card and cost ids can both be newid1.
         /// </summary>
-        private string GetCostID(ObjectType type) {
+        protected string GetCostID(ObjectType type) {
             if (_costids[type] != 0) {
                 return "newid" + (++_costids[type]).ToString();
             }
@@ -252,6 +253,69 @@ namespace EstateCardImport
             existingMax++;
             _costids[type] = existingMax;
             return "newid" + existingMax.ToString();
+        }
+
+        /// <summary>
+        /// Builds a cost record for the balance date; ChangeCostWriter leaves its OID empty and
+        /// PurchaseWriter gives it one from GetCostID.
+        /// </summary>
+        protected XmlNode CreateCostOnDate(ObjectInfo info, string oid, string objectID, XmlNode @object) {
+            XmlElement elem = _outDoc.CreateElement("EstateCostOnDate");
+            CreateElement("OID", oid, elem);
+            CreateElement("ObjectID", objectID, elem);
+            // ObjectKindID зависит от типа объекта.
+            string objKindID = "";
+            // An object type not listed here leaves ObjectKindID empty and does not throw.
+            switch (info.Type) {
+                case ObjectType.Building:
+                    objKindID = "000000001854";
+                    break;
+                case ObjectType.Apartment:
+                    objKindID = "000000001856";
+                    break;
+                case ObjectType.Barn:
+                    objKindID = "000000001880";
+                    break;
+                case ObjectType.Communication:
+                    objKindID = "0000CstrComm";
+                    break;
+                case ObjectType.Stuff:
+                    objKindID = "000000001874";
+                    break;
+                case ObjectType.Transport:
+                    objKindID = "000000001877";
+                    break;
+                case ObjectType.UnderConstruction:
+                    objKindID = "000000001864";
+                    break;
+                case ObjectType.IntellectualPropertyItem:
+                    objKindID = "000000000IPI";
+                    break;
+                case ObjectType.MotorRoad:
+                    objKindID = "000MotorRoad";
+                    break;
+            }
+            CreateElement("ObjectKindID", objKindID, elem);
+            CreateElement("IsCopy", "", elem);
+            CreateElement("IsModified", "", elem);
+            CreateElement("CostKindID", "Действительная стоимость", elem);
+            // Costs are written with two decimals and a dot separator whatever the current
+            // culture; a missing cost is written as "0", so 1234.5 becomes "1234.50".
+            CreateElement("BalanceCostValue", info.BalanceCost.HasValue ?
+                info.BalanceCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
+            CreateElement("DepreciatedCostValue", info.RemainCost.HasValue ?
+                info.RemainCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
+            CreateElement("AmortCostValue", info.AmortCost.HasValue ?
+                info.AmortCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
+            // The record date is the global balance date, not the row's own date, so it matches
+            // the lookup in WriteCostOnDate.
+            CreateElement("CostDate", _options.BalanceDate.ToString("dd.MM.yyyy"), elem);
+            CreateElement("ExhValue", "0", elem);
+            CreateElement("ExhPercent", "0", elem);
+            CreateElement("BalanceCostValuePerUnit", "0", elem);
+            CreateElement("DepreciatedCostValuePerUnit", "0", elem);
+            CreateElement("CadastreCostValue", "0", elem);
+            return elem;
         }
 
         protected XmlNode CreateElement(string elemName, string elemValue, XmlNode root) {

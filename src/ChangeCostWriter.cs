@@ -43,67 +43,6 @@ namespace EstateCardImport {
             CheckPropertiesSync(info, objNode, options);
         }
 
-        private XmlNode CreateCostOnDate(ObjectInfo info, string objectID, XmlNode @object) {
-            XmlElement elem = _outDoc.CreateElement("EstateCostOnDate");
-            // OID is left empty on purpose; a record whose ObjectID is null is not added to the
-            // database.
-            CreateElement("OID", "", elem); // Объекты с ObjectID равным null не добавятся в бд.
-            CreateElement("ObjectID", objectID, elem);
-            // ObjectKindID зависит от типа объекта.
-            string objKindID = "";
-            // An object type not listed here leaves ObjectKindID empty and does not throw.
-            switch (info.Type) {
-                case ObjectType.Building:
-                    objKindID = "000000001854";
-                    break;
-                case ObjectType.Apartment:
-                    objKindID = "000000001856";
-                    break;
-                case ObjectType.Barn:
-                    objKindID = "000000001880";
-                    break;
-                case ObjectType.Communication:
-                    objKindID = "0000CstrComm";
-                    break;
-                case ObjectType.Stuff:
-                    objKindID = "000000001874";
-                    break;
-                case ObjectType.Transport:
-                    objKindID = "000000001877";
-                    break;
-                case ObjectType.UnderConstruction:
-                    objKindID = "000000001864";
-                    break;
-                case ObjectType.IntellectualPropertyItem:
-                    objKindID = "000000000IPI";
-                    break;
-                case ObjectType.MotorRoad:
-                    objKindID = "000MotorRoad";
-                    break;
-            }
-            CreateElement("ObjectKindID", objKindID, elem);
-            CreateElement("IsCopy", "", elem);
-            CreateElement("IsModified", "", elem);
-            CreateElement("CostKindID", "Действительная стоимость", elem);
-            // Costs are written with two decimals and a dot separator whatever the current
-            // culture; a missing cost is written as "0", so 1234.5 becomes "1234.50".
-            CreateElement("BalanceCostValue", info.BalanceCost.HasValue ?
-                info.BalanceCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
-            CreateElement("DepreciatedCostValue", info.RemainCost.HasValue ?
-                info.RemainCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
-            CreateElement("AmortCostValue", info.AmortCost.HasValue ?
-                info.AmortCost.Value.ToString("F2", CultureInfo.InvariantCulture) : "0", elem);
-            // The record date is the global balance date, not the row's own date, so it matches
-            // the lookup in WriteCostOnDate.
-            CreateElement("CostDate", _options.BalanceDate.ToString("dd.MM.yyyy"), elem);
-            CreateElement("ExhValue", "0", elem);
-            CreateElement("ExhPercent", "0", elem);
-            CreateElement("BalanceCostValuePerUnit", "0", elem);
-            CreateElement("DepreciatedCostValuePerUnit", "0", elem);
-            CreateElement("CadastreCostValue", "0", elem);
-            return elem;
-        }
-
         /// <summary>
         /// Only the cost fields are overwritten; the record's OID, ObjectID, ObjectKindID and
         /// CostDate are kept.
@@ -143,7 +82,9 @@ namespace EstateCardImport {
             // Ищем запись со стоимостью на дату баланса
             XmlNode realCost = FindEstateCostOnDate(@object, balanceDate);
             if (realCost == null) {
-                realCost = CreateCostOnDate(info, objID, @object);
+                // OID is left empty on purpose; a record whose ObjectID is null is not added to the
+                // database.
+                realCost = CreateCostOnDate(info, "", objID, @object); // Объекты с ObjectID равным null не добавятся в бд.
                 estateCosts.AppendChild(realCost);
             } else {
                 UpdateCostOnDate(info, realCost);

@@ -221,8 +221,27 @@ namespace EstateCardImport
 		private void comboBox_SelectionChangeCommitted(object sender, System.EventArgs e)
 		{
 			// Ячейка со списком под Mono не переводит выбранное название в значение ValueMember,
-			// поэтому значение переносится из списка напрямую
+			// поэтому значение переносится из списка напрямую, а редактирование завершается без разбора названия
 			dgvCodes.CurrentCell.Value = ((ComboBox)sender).SelectedValue;
+			dgvCodes.CancelEdit();
+		}
+
+		private void dgvCodes_DataError(object sender, DataGridViewDataErrorEventArgs e)
+		{
+			// Под Mono название из списка не разбирается в значение: ячейка сохраняет прежнее значение
+			if (dgvCodes.EditingControl is ComboBox) dgvCodes.CancelEdit();
+		}
+
+		private void dgvCodes_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+		{
+			// Под Mono ячейка со строковым значением, покинутая без выбора, получает показанное название
+			DataGridViewComboBoxColumn column = dgvCodes.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
+			if (column == null) return;
+			foreach (DataRowView item in (BindingSource)column.DataSource)
+			{
+				if (item["Name"].Equals(dgvCodes[e.ColumnIndex, e.RowIndex].Value))
+					dgvCodes[e.ColumnIndex, e.RowIndex].Value = item["ID"];
+			}
 		}
 
 		private void btnClearOnDate_Click(object sender, System.EventArgs e)
@@ -340,6 +359,8 @@ namespace EstateCardImport
             this.dgvCodes.TabIndex = 3;
             this.dgvCodes.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvCodes_CellValueChanged);
             this.dgvCodes.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgvCodes_EditingControlShowing);
+            this.dgvCodes.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dgvCodes_DataError);
+            this.dgvCodes.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvCodes_CellEndEdit);
             // 
             // DoLoad
             // 

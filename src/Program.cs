@@ -19,7 +19,7 @@ namespace EstateCardImport
             }
             if (importer == null)
             {
-                Console.WriteLine("Использование: EstateCardImport.exe <Leave|ChangeCost> <отчет.xls|.xlsx> <реестр.xml> <история.xml>");
+                Console.WriteLine("Использование: EstateCardImport.exe <Purchase|Leave|ChangeCost> <отчет.xls|.xlsx> <реестр.xml> <история.xml>");
                 return;
             }
             using (importer)
@@ -47,6 +47,8 @@ namespace EstateCardImport
         {
             switch (importCardType)
             {
+                case ImportCardType.Purchase:
+                    return new PurchaseImporter(fileName, new PurchaseWriter(xmlFileName, xmlHistoryFileName), selector);
                 case ImportCardType.Leave:
                     return new LeaveImporter(fileName, new LeaveWriter(xmlFileName, xmlHistoryFileName), selector);
                 case ImportCardType.ChangeCost:

@@ -19,7 +19,7 @@ namespace EstateCardImport.Tests {
         private const string Stuff = "101.36 Прочие основные средства (Инвентарь)";
         private const string Register = @"<meta>
   <Buildings><Building><OID>b1</OID><InventaryNo>0001</InventaryNo><Name>Здание</Name><Move/><Reason/><ChangeReason/></Building></Buildings>
-  <Stuffs><Stuff><OID>s1</OID><InventoryNo>0002</InventoryNo><Name>Стол</Name><Move/><Reason/><ChangeReason/></Stuff></Stuffs>
+  <Stuffs><Stuff><OID>newid3</OID><InventoryNo>0002</InventoryNo><Name>Стол</Name><Move/><Reason/><ChangeReason/></Stuff></Stuffs>
 </meta>";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -116,6 +116,45 @@ namespace EstateCardImport.Tests {
             Assert.Equal(LogLevel.Warn.Ordinal, warning["Level"]);
             Assert.Equal(17, warning["RowNum"]);
             Assert.Contains("Стол письменный", (string)warning["Message"]);
+        }
+
+        [Fact]
+        public void PurchaseAddsCardsPastTheHighestNewIdThatDisposalThenFinds() {
+            string receipt = Report(new[] {
+                new[] { "0", Stuff },
+                new[] { "0", "1", "1", "0005", "3", "Шкаф", "9", "2", "20", "300", "30", "Принятие к учету", "31", "15", "32", "10.12.2019", "33", "Решение № 3" },
+                new[] { "0", "2", "1", "0006", "3", "Кресло", "20", "100", "30", "Принятие к учету", "31", "15", "32", "10.12.2019", "33", "Решение № 3" },
+            });
+            string disposal = Report(new[] {
+                new[] { "0", Stuff },
+                new[] { "0", "1", "1", "0006", "3", "Кресло", "30", "Списание", "33", "Акт № 8" },
+            });
+
+            Assert.True(Import(ImportCardType.Purchase, receipt, Selector(codes => {
+                codes.Rows[0]["TypeID"] = (int)ObjectType.Stuff;
+                codes.Rows[0]["IsValuable"] = true;
+                codes.Rows[0]["SubTypeID"] = "2";
+            })));
+
+            XmlNode[] cards = Load(RegisterFile).SelectNodes("/meta/Stuffs/Stuff[OID!='newid3']").Cast<XmlNode>().ToArray();
+            Assert.Equal(new[] { "newid4", "newid5" }, cards.Select(c => c["OID"].InnerText));
+            Assert.Equal(new[] { "newid1", "newid2" }, cards.Select(c => c.SelectSingleNode("EstateCostOnDates/EstateCostOnDate/OID").InnerText));
+            foreach (XmlNode card in cards) {
+                Assert.Equal(card["OID"].InnerText, card.SelectSingleNode("EstateCostOnDates/EstateCostOnDate/ObjectID").InnerText);
+                Assert.Equal(new[] { "1", "15", "10.12.2019", "101.36", "2", "true" },
+                    new[] { "Move", "PetitionNo", "PetitionDate", "Code", "SubTypeID", "IsValuable" }.Select(f => card[f].InnerText));
+            }
+            Assert.Equal("0005", cards[0]["InventoryNo"].InnerText);
+            Assert.Equal("2", cards[0]["Count"].InnerText);
+            Assert.Equal("300.00", cards[0].SelectSingleNode("EstateCostOnDates/EstateCostOnDate/BalanceCostValue").InnerText);
+            Assert.Equal(2, Load(HistoryFile).SelectNodes("/history/Stuff[type='append']").Count);
+
+            Assert.True(Import(ImportCardType.Leave, disposal, Selector(codes => codes.Rows[0]["TypeID"] = (int)ObjectType.Stuff)));
+
+            XmlNode disposed = Load(RegisterFile).SelectSingleNode("/meta/Stuffs/Stuff[OID='newid5']");
+            Assert.Equal("4", disposed["Move"].InnerText);
+            Assert.Equal("Акт № 8", disposed["Reason"].InnerText);
+            Assert.Empty(Log().Logs.Rows);
         }
 
         [Fact]
