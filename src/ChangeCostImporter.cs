@@ -32,7 +32,7 @@ namespace EstateCardImport {
                 { new int[] { 11, 33 }, "ОСНОВАНИЕ" },
             };
             foreach (KeyValuePair<int[], string> pair in colNames) {
-                string cellVal = _sheet.GetRow(pair.Key[0]).Cells[pair.Key[1]].StringCellValue;
+                string cellVal = _sheet.GetRow(pair.Key[0]).GetCell(pair.Key[1]).StringCellValue;
                 if (cellVal.Trim().ToUpper() != pair.Value) {
                     throw new FileFormatException("Название колонки " + cellVal + " не совпадает с " + pair.Value);
                 }
@@ -44,7 +44,7 @@ namespace EstateCardImport {
         /// fields.
         /// </summary>
         protected override ObjectInfo ParseRow(IRow row, CodeInfo? curType = null) {
-            ObjectInfo info = base.ParseRow(row, null);
+            ObjectInfo info = base.ParseRow(row, curType);
             info.Reason = GetStringValue(row.GetCell(33));
             return info;
         }

@@ -113,11 +113,12 @@ namespace EstateCardImport
 		private void LoadFile()
 		{
 			if (!File.Exists(_fileName)) throw new FileNotFoundException($"Файл {_fileName} не существует.");
-			string extension = Path.GetExtension(_fileName);
+			string extension = Path.GetExtension(_fileName).ToLower();
 			if (extension == ".xls" || extension == ".xlsx")
 			{
 				// FileShare.ReadWrite lets the file be read while the spreadsheet program still
-				// has it open.
+				// has it open. A stream left by an earlier load is closed first.
+				if (_stream != null) _stream.Dispose();
 				_stream = new FileStream(_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				_book = WorkbookFactory.Create(_stream);
 			}
@@ -161,7 +162,7 @@ namespace EstateCardImport
 		{
 			// Dots become commas so that both 12.34 and 12,34 parse in ru-RU. A value with a dot
 			// used as a thousands separator would then hold two commas.
-			return decimal.Parse(arg.Replace('.', ','), NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, _ci);
+			return decimal.Parse(arg.Replace('.', ','), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, _ci);
 		}
 
 		/// <summary>
@@ -172,9 +173,9 @@ namespace EstateCardImport
 		{
 			if (codes != null)
 			{
-				// _codes must already exist. In Import it is replaced by the selector's result,
-				// and before that it is null.
-				_codes.Clear();
+				// A new map, because before Import has run _codes is still null. Import replaces it
+				// with the selector's result.
+				_codes = new Dictionary<string, CodeInfo>();
 				foreach (KeyValuePair<string, CodeInfo> info in codes)
 				{
 					_codes.Add(info.Key, info.Value);
@@ -421,8 +422,9 @@ namespace EstateCardImport
 					value = "";
 					break;
 				case CellType.Formula:
-					// Formula cells are read as numeric. A formula that returns text throws here.
-					value = cell.NumericCellValue.ToString();
+					// Formula cells are read by their cached result: text as text, anything else as
+					// numeric.
+					value = cell.CachedFormulaResultType == CellType.String ? cell.StringCellValue.Trim() : cell.NumericCellValue.ToString();
 					break;
 				default:
 					value = cell.StringCellValue.Trim();

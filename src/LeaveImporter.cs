@@ -32,7 +32,7 @@ namespace EstateCardImport {
                 { new int[] { 11, 33 }, "ОСНОВАНИЕ" },
             };
             foreach (KeyValuePair<int[], string> pair in colNames) {
-                string cellVal = _sheet.GetRow(pair.Key[0]).Cells[pair.Key[1]].StringCellValue;
+                string cellVal = _sheet.GetRow(pair.Key[0]).GetCell(pair.Key[1]).StringCellValue;
                 if (cellVal.Trim().ToUpper() != pair.Value) {
                     throw new FileFormatException("Название колонки " + cellVal + " не совпадает с " + pair.Value);
                 }
@@ -41,7 +41,7 @@ namespace EstateCardImport {
 
         protected override ObjectInfo ParseRow(IRow row, CodeInfo? curType = null) {
             // Disposal rows keep the base fields and add only the movement and the reason.
-            ObjectInfo info = base.ParseRow(row, null);
+            ObjectInfo info = base.ParseRow(row, curType);
             string descriptionItems = GetStringValue(row.GetCell(30));
             // An empty movement cell fails the row, because the movement is required for a
             // disposal.

@@ -56,8 +56,12 @@ namespace EstateCardImport {
                         if (!col.Visible) continue;
                         // Only visible columns are written, so the hidden Level ordinal does not
                         // appear. A null cell gives an empty field, and every field, including the
-                        // last, ends with a semicolon.
-                        str += dgvLogs[col.Index, i].Value?.ToString() + ";";
+                        // last, ends with a semicolon. A value with a semicolon, a quote or a line
+                        // break is put in quotes, and its own quotes are doubled.
+                        string value = dgvLogs[col.Index, i].Value?.ToString();
+                        if (value != null && value.IndexOfAny(new[] { ';', '"', '\r', '\n' }) >= 0)
+                            value = "\"" + value.Replace("\"", "\"\"") + "\"";
+                        str += value + ";";
                     }
                     stream.WriteLine(str);
                 }

@@ -34,10 +34,9 @@ namespace EstateCardImport {
                 { new int[] { 11, 33 }, "ОСНОВАНИЕ" },
             };
             foreach (KeyValuePair<int[], string> pair in colNames) {
-                // Cells is indexed by position in the row's cell list and not by column number; a
-                // missing header row or a cell that is not a string throws here and not as a
-                // format error.
-                string cellVal = _sheet.GetRow(pair.Key[0]).Cells[pair.Key[1]].StringCellValue;
+                // Cells are read by column number, and a missing cell comes back blank; a missing
+                // header row or a cell that is not a string throws here and not as a format error.
+                string cellVal = _sheet.GetRow(pair.Key[0]).GetCell(pair.Key[1]).StringCellValue;
                 if (cellVal.Trim().ToUpper() != pair.Value) {
                     throw new FileFormatException("Название колонки " + cellVal + " не совпадает с " + pair.Value);
                 }
@@ -47,7 +46,7 @@ namespace EstateCardImport {
         protected override ObjectInfo ParseRow(IRow row, CodeInfo? curType = null) {
             // The base parse runs first, and the purchase-only fields are then filled on the
             // returned copy of the struct.
-            ObjectInfo info = base.ParseRow(row, null);
+            ObjectInfo info = base.ParseRow(row, curType);
             string descriptionItems = GetStringValue(row.GetCell(30));
             // The movement field is required for receipts; an empty cell fails the row before the
             // petition fields are read.

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using EstateCardImport;
@@ -48,7 +51,8 @@ namespace EstateCardImport.Tests {
             string[] captions = { "", "Инв. номер", "", "Наименование", "", "", "", "", "", "Кол-во", "", "Дата ввода", "", "", "", "Срок исп.",
                 "Фактический срок эксплуатации", "", "Мес. норма %", "", "Балансовая", "", "", "", amortCaption, "", "", "", "", "Остаточная",
                 "Движение имущества", "№ ходатайства", "Дата ходатайства", "Основание" };
-            for (int c = 0; c < captions.Length; c++) sheet.GetRow(11).CreateCell(c).SetCellValue(captions[c]);
+            // Пустые заголовки не создаются: в строке нет ячеек между колонками, как в настоящих отчетах
+            for (int c = 0; c < captions.Length; c++) if (captions[c] != "") sheet.GetRow(11).CreateCell(c).SetCellValue(captions[c]);
             int rowIndex = 13;
             foreach (string[] cells in rows.Concat(new[] { new[] { "0", "Итого" } })) {
                 IRow row = sheet.CreateRow(rowIndex++);
@@ -205,6 +209,38 @@ namespace EstateCardImport.Tests {
             Assert.Equal(LogLevel.Error.Ordinal, error["Level"]);
             Assert.Equal(15, error["RowNum"]);
             Assert.Equal(1, Load(HistoryFile).SelectNodes("/history/Building").Count);
+        }
+
+        [Fact]
+        public void CodesSetBeforehandImportRowsWithoutTheSelector() {
+            string report = Report(new[] {
+                new[] { "0", Building },
+                new[] { "0", "1", "1", "0001", "3", "Здание", "30", "Списание", "33", "Акт № 5" },
+            });
+
+            using (Importer importer = Program.CreateImporter(ImportCardType.Leave, report, RegisterFile, HistoryFile, new CodeSelectorForm())) {
+                importer.SetCodes(new Dictionary<string, CodeInfo> { { "101.12", new CodeInfo { ObjType = ObjectType.Building, DoLoad = true } } });
+                importer.PreImport();
+                importer.ImportRows(new ImportOptions { ImportCardType = ImportCardType.Leave, BalanceDate = new DateTime(2020, 1, 1) });
+            }
+
+            Assert.Equal("4", Load(RegisterFile).SelectSingleNode("/meta/Buildings/Building/Move").InnerText);
+        }
+
+        [Fact]
+        public void SavedCsvKeepsEachMessageInOneField() {
+            string file = Path.Combine(_dir, "log.csv");
+            LogForm form = new LogForm();
+            form.logDS.Logs.Rows.Add(17, "Warn", LogLevel.Warn.Ordinal, DateTime.Now, "Имя \"Стол\"; ошибка\r\nдалее");
+            form.Shown += (sender, e) => {
+                typeof(LogForm).GetMethod("SaveToTxt", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { file });
+                form.Close();
+            };
+            form.ShowDialog();
+
+            string text = File.ReadAllText(file, Encoding.GetEncoding(1251));
+            Assert.StartsWith("17;Warn;", text);
+            Assert.EndsWith(";\"Имя \"\"Стол\"\"; ошибка\r\nдалее\";" + Environment.NewLine, text);
         }
 
         [Fact]
