@@ -154,35 +154,35 @@ namespace EstateCardImport
             if (_ids[type] != 0) {
                 return "newid" + (++_ids[type]).ToString();
             }
-            string postfix = "";
+            string xpath = "";
 
             switch(type) {
                 case ObjectType.Building:
-                postfix = "/meta/Buildings/Building/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Buildings/Building/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Apartment:
-                postfix = "/meta/Apartments/Apartment/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Apartments/Apartment/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Barn:
-                postfix = "/meta/Barns/Barn/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Barns/Barn/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Communication:
-                postfix = "/meta/Communications/Communication/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Communications/Communication/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Stuff:
-                postfix = "/meta/Stuffs/Stuff/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Stuffs/Stuff/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Transport:
-                postfix = "/meta/Transports/Transport/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Transports/Transport/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.UnderConstruction:
-                postfix = "/meta/UnderConstructions/UnderConstruction/OID[contains(text(), 'newid')]";
+                xpath = "/meta/UnderConstructions/UnderConstruction/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.IntellectualPropertyItem:
-                postfix = "/meta/IntellectualPropertyItems/IntellectualPropertyItem/OID[contains(text(), 'newid')]";
+                xpath = "/meta/IntellectualPropertyItems/IntellectualPropertyItem/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.MotorRoad:
-                postfix = "/meta/MotorRoads/MotorRoad/OID[contains(text(), 'newid')]";
+                xpath = "/meta/MotorRoads/MotorRoad/OID[contains(text(), 'newid')]";
                 break;
             }
 
@@ -190,7 +190,7 @@ namespace EstateCardImport
             // give newid8. With none, the first id is newid1. A text containing "newid" plus
             // anything not numeric makes int.Parse throw.
             int existingMax = 0;
-            XmlNodeList nodeList = this._outDoc.SelectNodes(postfix);
+            XmlNodeList nodeList = this._outDoc.SelectNodes(xpath);
             foreach (XmlNode node in nodeList) {
                 int num = int.Parse(node.InnerText.Replace("newid", ""));
                 if ( num > existingMax) {
@@ -210,40 +210,40 @@ namespace EstateCardImport
             if (_costids[type] != 0) {
                 return "newid" + (++_costids[type]).ToString();
             }
-            string postfix = "";
+            string xpath = "";
 
             switch(type) {
                 case ObjectType.Building:
-                postfix = "/meta/Buildings/Building/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Buildings/Building/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Apartment:
-                postfix = "/meta/Apartments/Apartment/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Apartments/Apartment/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Barn:
-                postfix = "/meta/Barns/Barn/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Barns/Barn/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Communication:
-                postfix = "/meta/Communications/Communication/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Communications/Communication/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Stuff:
-                postfix = "/meta/Stuffs/Stuff/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Stuffs/Stuff/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.Transport:
-                postfix = "/meta/Transports/Transport/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/Transports/Transport/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.UnderConstruction:
-                postfix = "/meta/UnderConstructions/UnderConstruction/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/UnderConstructions/UnderConstruction/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.IntellectualPropertyItem:
-                postfix = "/meta/IntellectualPropertyItems/IntellectualPropertyItem/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/IntellectualPropertyItems/IntellectualPropertyItem/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
                 case ObjectType.MotorRoad:
-                postfix = "/meta/MotorRoads/MotorRoad/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
+                xpath = "/meta/MotorRoads/MotorRoad/EstateCostOnDates/EstateCostOnDate/OID[contains(text(), 'newid')]";
                 break;
             }
 
             int existingMax = 0;
-            XmlNodeList nodeList = this._outDoc.SelectNodes(postfix);
+            XmlNodeList nodeList = this._outDoc.SelectNodes(xpath);
             foreach (XmlNode node in nodeList) {
                 int num = int.Parse(node.InnerText.Replace("newid", ""));
                 if ( num > existingMax) {

@@ -35,7 +35,7 @@ namespace EstateCardImport
 		private DataGridViewCheckBoxColumn colIsValuable;
 		private DataGridViewComboBoxColumn colSubType;
 		private DataGridViewComboBoxColumn colMove;
-		private BindingSource moviesBindingSource;
+		private BindingSource movesBindingSource;
 		private DateTimePicker dtpOnDate;
 		internal Button btnClearOnDate;
 		private Label lblOnDate;
@@ -154,7 +154,7 @@ namespace EstateCardImport
 			}
 			estateTypesBindingSource.DataSource = codesDS;
 			subTypesBindingSource.DataSource = codesDS;
-			moviesBindingSource.DataSource = codesDS;
+			movesBindingSource.DataSource = codesDS;
 
 			switch (Options.ImportCardType)
 			{
@@ -294,7 +294,7 @@ namespace EstateCardImport
             this.colSubType = new System.Windows.Forms.DataGridViewComboBoxColumn();
             this.subTypesBindingSource = new System.Windows.Forms.BindingSource(this.components);
             this.colMove = new System.Windows.Forms.DataGridViewComboBoxColumn();
-            this.moviesBindingSource = new System.Windows.Forms.BindingSource(this.components);
+            this.movesBindingSource = new System.Windows.Forms.BindingSource(this.components);
             this.codesBindingSource = new System.Windows.Forms.BindingSource(this.components);
             this.dtpOnDate = new System.Windows.Forms.DateTimePicker();
             this.btnClearOnDate = new System.Windows.Forms.Button();
@@ -305,7 +305,7 @@ namespace EstateCardImport
             ((System.ComponentModel.ISupportInitialize)(this.estateTypesBindingSource)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.codesDS)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.subTypesBindingSource)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.moviesBindingSource)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.movesBindingSource)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.codesBindingSource)).BeginInit();
             this.pnlOnDate.SuspendLayout();
             this.SuspendLayout();
@@ -431,17 +431,17 @@ namespace EstateCardImport
             // colMove
             // 
             this.colMove.DataPropertyName = "MoveID";
-            this.colMove.DataSource = this.moviesBindingSource;
+            this.colMove.DataSource = this.movesBindingSource;
             this.colMove.DisplayMember = "Name";
             this.colMove.HeaderText = "MoveID";
             this.colMove.Name = "colMove";
             this.colMove.ValueMember = "ID";
             this.colMove.Width = 150;
             // 
-            // moviesBindingSource
+            // movesBindingSource
             // 
-            this.moviesBindingSource.DataMember = "Movies";
-            this.moviesBindingSource.DataSource = this.codesDS;
+            this.movesBindingSource.DataMember = "Moves";
+            this.movesBindingSource.DataSource = this.codesDS;
             // 
             // codesBindingSource
             // 
@@ -523,7 +523,7 @@ namespace EstateCardImport
             ((System.ComponentModel.ISupportInitialize)(this.estateTypesBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.codesDS)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.subTypesBindingSource)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.moviesBindingSource)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.movesBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.codesBindingSource)).EndInit();
             this.pnlOnDate.ResumeLayout(false);
             this.pnlOnDate.PerformLayout();

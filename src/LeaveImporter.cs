@@ -42,12 +42,12 @@ namespace EstateCardImport {
         protected override ObjectInfo ParseRow(IRow row, CodeInfo? curType = null) {
             // Disposal rows keep the base fields and add only the movement and the reason.
             ObjectInfo info = base.ParseRow(row, curType);
-            string descriptionItems = GetStringValue(row.GetCell(30));
+            string move = GetStringValue(row.GetCell(30));
             // An empty movement cell fails the row, because the movement is required for a
             // disposal.
-            if (String.IsNullOrEmpty(descriptionItems))
+            if (String.IsNullOrEmpty(move))
                 throw new FormatException("Поле \"Движение имущества\" обязательно для заполнения.");
-            info.Move = GetMoveString(descriptionItems, info.RowNum);
+            info.Move = GetMoveString(move, info.RowNum);
             info.Reason = GetStringValue(row.GetCell(33));
             return info;
         }

@@ -47,13 +47,13 @@ namespace EstateCardImport {
             // The base parse runs first, and the purchase-only fields are then filled on the
             // returned copy of the struct.
             ObjectInfo info = base.ParseRow(row, curType);
-            string descriptionItems = GetStringValue(row.GetCell(30));
+            string move = GetStringValue(row.GetCell(30));
             // The movement field is required for receipts; an empty cell fails the row before the
             // petition fields are read.
-            if (String.IsNullOrEmpty(descriptionItems)) {
+            if (String.IsNullOrEmpty(move)) {
                 throw new FormatException("Поле \"Движение имущества\" обязательно для заполнения.");
             }
-            info.Move = GetMoveString(descriptionItems, info.RowNum);
+            info.Move = GetMoveString(move, info.RowNum);
             info.PetitionNo = GetStringValue(row.GetCell(31));
             info.PetitionDate = GetDateValue(row.GetCell(32));
             info.Reason = GetStringValue(row.GetCell(33));
