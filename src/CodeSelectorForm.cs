@@ -89,7 +89,7 @@ namespace EstateCardImport
 				int moveCode = 0;
 				// A blank or non-numeric MoveID leaves moveCode at 0, and that 0 is cast to
 				// MoveType. The parse result is ignored.
-				bool parseMove = int.TryParse(code.MoveID, out moveCode);
+				int.TryParse(code.MoveID, out moveCode);
 				// Add throws if two rows share the same Code.
 				Result.Add(code.Code, new CodeInfo()
 				{
@@ -180,9 +180,7 @@ namespace EstateCardImport
 
 		private void dgvCodes_CellValueChanged(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
 		{
-			// Index 3 is colType in the designer column order. The check has to change if columns
-			// are reordered.
-			if (e.RowIndex >= 0 && e.ColumnIndex == 3)
+			if (e.RowIndex >= 0 && e.ColumnIndex == colType.Index)
 			{
 				// The cell value is unboxed straight to int, so a null or DBNull type value throws
 				// here.

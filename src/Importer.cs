@@ -262,8 +262,7 @@ namespace EstateCardImport
 					{
 						// Reports the 1-based spreadsheet row number. The message also includes
 						// the inner exception's full text.
-						var e = new Exception("При импорте файла на строке " + (rowIndex + 1).ToString() + " произошла ошибка: " + ex.ToString(), ex);
-						throw e;
+						throw new Exception("При импорте файла на строке " + (rowIndex + 1).ToString() + " произошла ошибка: " + ex.ToString(), ex);
 					}
 				}
 			}
@@ -361,10 +360,10 @@ namespace EstateCardImport
 			info.RowNum = row.RowNum + 1;
 			info.InvNo = GetStringValue(row.GetCell(1));
 			info.Name = GetStringValue(row.GetCell(3));
-			string count = (GetStringValue(row.GetCell(9)));
+			string count = GetStringValue(row.GetCell(9));
 			// A fractional count is cut toward zero, so 2,7 becomes 2. An empty count defaults to
 			// 1.
-			if (!String.IsNullOrEmpty(count)) info.Count = (int)(GetDecimal(count)); else info.Count = 1;
+			if (!String.IsNullOrEmpty(count)) info.Count = (int)GetDecimal(count); else info.Count = 1;
 			info.Date = GetDateValue(row.GetCell(11));
 			string balanceCost = GetStringValue(row.GetCell(20));
 			if (!String.IsNullOrEmpty(balanceCost)) info.BalanceCost = GetDecimal(balanceCost);
@@ -458,7 +457,7 @@ namespace EstateCardImport
 			// Serial numbers above 59 are shifted by one day because Excel counts a nonexistent 29
 			// Feb 1900. For example, 61 gives 1 Mar 1900.
 			if (date > 59) date--; //Excel/Lotus 2/29/1900 bug   
-			return new DateTime(1899, 12, 31).AddDays((double)date);
+			return new DateTime(1899, 12, 31).AddDays(date);
 		}
 
 		#region IDisposable Members
