@@ -136,7 +136,7 @@ namespace EstateCardImport
 		/// <returns>Дата отчета</returns>
 		private DateTime GetCardDate()
 		{
-			// Expects text like "на 01.01.2020" in cell C3 (row 2, column 5). The "на " prefix is
+			// Expects text like "на 01.01.2020" in cell F3 (row 2, column 5). The "на " prefix is
 			// removed and the rest is parsed in ru-RU.
 			string s = _sheet.GetRow(2).GetCell(5).StringCellValue.Trim().Replace("на ", "");
 			return DateTime.Parse(s, _ci, DateTimeStyles.None);

@@ -34,11 +34,11 @@ namespace EstateCardImport {
         /// </summary>
         public decimal? BalanceCost;
         /// <summary>
-        /// Остаточная стоимость
+        /// Амортизация
         /// </summary>
         public decimal? AmortCost;
         /// <summary>
-        /// Резидуальная стоимость
+        /// Остаточная стоимость
         /// </summary>
         public decimal? RemainCost;
         /// <summary>
